@@ -146,7 +146,7 @@ namespace Dynamicweb.Scheduling.PIM.Channable
 
         private string GetEndpointUrl(string endpointName)
         {
-            return endpointsServiceUrl + "companies/" + CompanyId + "/projects/" + ProjectId + "/" + endpointName;
+            return (Environment.GetEnvironmentVariable("CHANNABLE_API_URL") ?? endpointsServiceUrl) + "companies/" + CompanyId + "/projects/" + ProjectId + "/" + endpointName;
         }
     }
 }
