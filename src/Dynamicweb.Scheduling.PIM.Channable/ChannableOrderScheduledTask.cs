@@ -28,7 +28,7 @@ namespace Dynamicweb.Scheduling.PIM.Channable
     public class ChannableOrderScheduledTask : BaseScheduledTaskAddIn, IDropDownOptions
     {
         #region implementation
-        internal const string ChannnableOrderIdPrefix = "Channable-";
+        internal const string ChannableOrderIdPrefix = "Channable-";
         private ILogger systemLogger = LogManager.System.GetLogger("ScheduledTasks", "ChannableOrderScheduledTask");
         private XDocument ordersXmlDoc;
         private HashSet<string> ordersIds;
@@ -36,7 +36,7 @@ namespace Dynamicweb.Scheduling.PIM.Channable
         private readonly string ChannableOrderIdCustomFieldName = "Channable Order Task Name";
         private readonly string DefaultChannableOrderIdFieldSystemName = "IntegrationOrderId";
         internal static readonly string ChannableOrderIdCustomFieldSystemName = "ChannableOrderTaskName";
-        private readonly int EcomFileldTypeLargeTextFieldId = 2; // e-commerce Large text field type id
+        private readonly int EcomFieldTypeLargeTextFieldId = 2; // e-commerce Large text field type id
         private string _integrationOrderIdField;
 
         [AddInLabel("Company Id"), AddInParameter("CompanyId"), AddInParameterEditor(typeof(TextParameterEditor), "inputClass=inputControl")]
@@ -274,7 +274,7 @@ namespace Dynamicweb.Scheduling.PIM.Channable
 
         private string GetDynamicwebOrderId(OrderModel order)
         {
-            return ChannnableOrderIdPrefix + order.Id.ToString();
+            return ChannableOrderIdPrefix + order.Id.ToString();
         }
 
         public Hashtable GetOptions(string dropdownName)
@@ -317,8 +317,8 @@ namespace Dynamicweb.Scheduling.PIM.Channable
                 field.Name = ChannableOrderIdCustomFieldName;
                 field.SystemName = ChannableOrderIdCustomFieldSystemName;
                 field.TemplateName = ChannableOrderIdCustomFieldSystemName;
-                field.TypeId = EcomFileldTypeLargeTextFieldId;
-                field.TypeName = Services.FieldType.GetFieldTypes(true).FirstOrDefault(ft => ft.Id == EcomFileldTypeLargeTextFieldId)?.Name ?? Services.FieldType.GetFieldTypes(true)?.FirstOrDefault()?.Name;
+                field.TypeId = EcomFieldTypeLargeTextFieldId;
+                field.TypeName = Services.FieldType.GetFieldTypes(true).FirstOrDefault(ft => ft.Id == EcomFieldTypeLargeTextFieldId)?.Name ?? Services.FieldType.GetFieldTypes(true)?.FirstOrDefault()?.Name;
                 Services.OrderFields.Save(field);
             }
         }

@@ -79,13 +79,13 @@ namespace Dynamicweb.Scheduling.PIM.Channable
 
         private string GetChannableOrderId(Order order)
         {
-            return order.Id.Substring(ChannableOrderScheduledTask.ChannnableOrderIdPrefix.Length);
+            return order.Id.Substring(ChannableOrderScheduledTask.ChannableOrderIdPrefix.Length);
         }
 
         private bool IsChannableOrder(Order order)
         {
             return !string.IsNullOrEmpty(order.Id)
-                && order.Id.StartsWith(ChannableOrderScheduledTask.ChannnableOrderIdPrefix)
+                && order.Id.StartsWith(ChannableOrderScheduledTask.ChannableOrderIdPrefix)
                 && LoadChannableOrderTask(order);
         }
 
