@@ -51,9 +51,9 @@ namespace Dynamicweb.Scheduling.PIM.Channable
                 httpWebRequest.AutomaticDecompression = DecompressionMethods.Deflate | DecompressionMethods.GZip;
 
                 httpWebRequest.Method = requestMethod;
-                var requestBodyContentTypeBytes = Encoding.UTF8.GetBytes(requestBody);
+                var requestBodyBytes = Encoding.UTF8.GetBytes(requestBody);
                 httpWebRequest.ContentType = requestBodyContentType;
-                httpWebRequest.ContentLength = requestBodyContentTypeBytes.Length;
+                httpWebRequest.ContentLength = requestBodyBytes.Length;
                 try
                 {
                     if (!httpWebRequest.Method.Equals(HttpMethod.Get.Method, StringComparison.OrdinalIgnoreCase)
@@ -61,7 +61,7 @@ namespace Dynamicweb.Scheduling.PIM.Channable
                     {
                         using (var requestStream = httpWebRequest.GetRequestStream())
                         {
-                            requestStream.Write(requestBodyContentTypeBytes, 0, requestBodyContentTypeBytes.Length);
+                            requestStream.Write(requestBodyBytes, 0, requestBodyBytes.Length);
                         }
                     }
                     using (var response = (HttpWebResponse)httpWebRequest.GetResponse())

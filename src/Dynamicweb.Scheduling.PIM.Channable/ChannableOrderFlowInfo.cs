@@ -34,22 +34,22 @@ namespace Dynamicweb.Scheduling.PIM.Channable
 
         private static OrderState GetOrCreateOrderFlowState(OrderFlow orderFlow, System.Collections.Generic.IEnumerable<OrderState> channableFlowStates, string stateName, bool isDefaultState)
         {
-            var paidState = channableFlowStates.FirstOrDefault(state => stateName.Equals(state.Name));
-            if (paidState == null)
+            var orderFlowState = channableFlowStates.FirstOrDefault(state => stateName.Equals(state.Name));
+            if (orderFlowState == null)
             {
-                paidState = new OrderState() { OrderFlowId = orderFlow.ID, Name = stateName, IsDefault = isDefaultState };
-                paidState.Save(string.Empty);
+                orderFlowState = new OrderState() { OrderFlowId = orderFlow.ID, Name = stateName, IsDefault = isDefaultState };
+                orderFlowState.Save(string.Empty);
             }
-            if (paidState.IsDefault != isDefaultState)
+            if (orderFlowState.IsDefault != isDefaultState)
             {
                 if (isDefaultState)
                 {
-                    paidState.UpdateDefault(orderFlow.ID, false, string.Empty);
+                    orderFlowState.UpdateDefault(orderFlow.ID, false, string.Empty);
                 }
-                paidState.IsDefault = isDefaultState;
-                paidState.Save(paidState.Id);
+                orderFlowState.IsDefault = isDefaultState;
+                orderFlowState.Save(orderFlowState.Id);
             }
-            return paidState;
+            return orderFlowState;
         }
     }
 }

@@ -204,11 +204,11 @@ namespace Dynamicweb.Scheduling.PIM.Channable
 
         private XElement SerializeToXml(OrderModel order)
         {
-            XmlSerializer x = new XmlSerializer(typeof(OrderModel));
+            XmlSerializer serializer = new XmlSerializer(typeof(OrderModel));
             XDocument xDoc = new XDocument();
             using (XmlWriter writer = xDoc.CreateWriter())
             {
-                x.Serialize(writer, order);
+                serializer.Serialize(writer, order);
             }
             var result = xDoc.Root;
             result.SetAttributeValue("DwStateId", ChannableOrderFlow.PaidStateId);

@@ -17,9 +17,9 @@ namespace Dynamicweb.Scheduling.PIM.Channable
 
         public override void OnNotify(string notification, NotificationArgs args)
         {
-            if (args is ChangedArgs scheduledTasksArgs)
+            if (args is ChangedArgs changedArgs)
             {
-                var order = scheduledTasksArgs.Order;
+                var order = changedArgs.Order;
                 if (!string.IsNullOrEmpty(order.StateId)
                     && IsChannableOrder(order))
                 {
@@ -100,10 +100,10 @@ namespace Dynamicweb.Scheduling.PIM.Channable
             }
             if (task == null)
             {
-                var temporaryCheckIntegrationOrderId = order.OrderFieldValues.FirstOrDefault(ofv => string.Equals(ofv.OrderField?.SystemName, ChannableOrderScheduledTask.ChannableOrderIdCustomFieldSystemName, StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
-                if (!string.IsNullOrEmpty(temporaryCheckIntegrationOrderId))
+                var customFieldScheduleName = order.OrderFieldValues.FirstOrDefault(ofv => string.Equals(ofv.OrderField?.SystemName, ChannableOrderScheduledTask.ChannableOrderIdCustomFieldSystemName, StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
+                if (!string.IsNullOrEmpty(customFieldScheduleName))
                 {
-                    scheduleName = temporaryCheckIntegrationOrderId;
+                    scheduleName = customFieldScheduleName;
                     task = Task.GetTaskByName(scheduleName);
                 }
             }
