@@ -95,8 +95,7 @@ namespace Dynamicweb.Scheduling.PIM.Channable
         {
             var url = GetEndpointUrl(endpointOrders) + "/" + orderId + "/shipment";
             string requestBody = string.Empty;
-            string requestBodyContentType = string.Empty;
-            requestBodyContentType = "application/json";
+            string requestBodyContentType = "application/json";
             if (!string.IsNullOrEmpty(trackUrl))
             {
                 requestBody = "{\"tracking_url\": \"" + trackUrl + "\"}";
